@@ -1,0 +1,8 @@
+namespace ElveNix
+{
+    public interface INativeBridge
+    {
+        void LogOut();
+        void ClearCache();
+    }
+}
