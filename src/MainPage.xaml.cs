@@ -137,7 +137,7 @@ namespace ElveNix
 				if (string.IsNullOrEmpty(_latestVersion))
 				{
 					HttpClient client = new HttpClient();
-					var response = await client.GetAsync("https://licenseportal.example/api/functions/getmobileappversion");
+					var response = await client.GetAsync(TenantUtil.LicensePortalUrl + "/api/functions/getmobileappversion");
 				
 					string content = await response.Content.ReadAsStringAsync();
 					_latestVersion = JsonConvert.DeserializeObject<string>(content);
@@ -199,7 +199,7 @@ namespace ElveNix
 				#region Manage title setContentTitle
 				case string set1 when set1.StartsWith("settitle:"):
 					{
-						var title = data.Replace("setTitle:", "");
+						var title = data.Substring("settitle:".Length);
 						Device.BeginInvokeOnMainThread(() =>
 						{
 							this.Title = title;
@@ -222,7 +222,7 @@ namespace ElveNix
 				#region Manage setPrimaryColor
 				case string set2 when set2.StartsWith("setprimarycolor:"):
 					{
-						var color = data.Replace("setPrimaryColor:", "");
+						var color = data.Substring("setprimarycolor:".Length);
 
 						//Convert from RGB to hex
 						if (color.ToLower().StartsWith("rgb("))
@@ -260,7 +260,7 @@ namespace ElveNix
 				#region sethomeurl
 				case string set1 when set1.StartsWith("sethomeurl:"):
 					{
-						var url = data.Replace("sethomeurl:", "");
+						var url = data.Substring("sethomeurl:".Length);
 						Application.Current.Properties["NavigationHomeUrl"] = url;
 						break;
 					}
@@ -268,7 +268,7 @@ namespace ElveNix
 				#region setnewsurl
 				case string set1 when set1.StartsWith("setnewsurl:"):
 					{
-						var url = data.Replace("setnewsurl:", "");
+						var url = data.Substring("setnewsurl:".Length);
 						Application.Current.Properties["NavigationNewsUrl"] = url;
 						break;
 					}
@@ -276,7 +276,7 @@ namespace ElveNix
 				#region setnoticeboardurl
 				case string set1 when set1.StartsWith("setnoticeboardurl:"):
 					{
-						var url = data.Replace("setnoticeboardurl:", "");
+						var url = data.Substring("setnoticeboardurl:".Length);
 						Application.Current.Properties["NavigationNoticeboardUrl"] = url;
 						break;
 					}
@@ -284,7 +284,7 @@ namespace ElveNix
 				#region setpeopleurl
 				case string set1 when set1.StartsWith("setpeopleurl:"):
 					{
-						var url = data.Replace("setpeopleurl:", "");
+						var url = data.Substring("setpeopleurl:".Length);
 						Application.Current.Properties["NavigationPeopleUrl"] = url;
 						break;
 					}
@@ -292,7 +292,7 @@ namespace ElveNix
 				#region setmenuurl
 				case string set1 when set1.StartsWith("setmenuurl:"):
 					{
-						var url = data.Replace("setmenuurl:", "");
+						var url = data.Substring("setmenuurl:".Length);
 						Application.Current.Properties["NavigationMenuUrl"] = url;
 						break;
 					}
@@ -300,7 +300,7 @@ namespace ElveNix
 				#region setbottomsortorder
 				case string set1 when set1.StartsWith("setbottomsortorder:"):
 					{
-						var newSortOrder = data.Replace("setbottomsortorder:", "");
+						var newSortOrder = data.Substring("setbottomsortorder:".Length);
 						// The stored order and the reordering both run on the main thread, so the
 						// saved value and the visible layout change together.
 						Device.BeginInvokeOnMainThread(() =>
@@ -314,7 +314,7 @@ namespace ElveNix
 				#region setenabledbottombuttons
 				case string set1 when set1.StartsWith("setenabledbottombuttons:"):
 				{
-					var enabledBottomButtons = data.Replace("setenabledbottombuttons:", "");
+					var enabledBottomButtons = data.Substring("setenabledbottombuttons:".Length);
 					Device.BeginInvokeOnMainThread(() =>
 					{
 						Application.Current.Properties["EnabledBottomButtons"] = enabledBottomButtons;

@@ -21,6 +21,8 @@ namespace ElveNix
         public static readonly ArrayList tenantNames;
         public const string PreferencesKeyTenantName = "tenantName";
         public const string PreferencesKeyMobileAppUrl = "mobileAppUrl";
+        // The licence portal's address; ELVENIX_LICENSE_PORTAL points it elsewhere.
+        public static string LicensePortalUrl { get; set; } = Environment.GetEnvironmentVariable("ELVENIX_LICENSE_PORTAL") ?? "https://licenseportal.example";
 
         static TenantUtil()
         {
@@ -60,7 +62,7 @@ namespace ElveNix
         {
             try
             {
-                return JsonConvert.DeserializeObject<string>(await Utilities.CallURLAsync($"https://licenseportal.example/api/functions/getmobileappurl/{WebUtility.UrlEncode(companycode)}", Utilities.httpMethod.GET, null) ?? "\"\"");
+                return JsonConvert.DeserializeObject<string>(await Utilities.CallURLAsync($"{LicensePortalUrl}/api/functions/getmobileappurl/{WebUtility.UrlEncode(companycode)}", Utilities.httpMethod.GET, null) ?? "\"\"");
             }
             catch (Exception)
             {
