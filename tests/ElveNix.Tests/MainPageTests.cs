@@ -106,9 +106,8 @@ namespace ElveNix.Tests
             phone.Send("setEnabledBottomButtons:11011");
             for (var start = 0; start < 2; start++)
             {
-                var buttons = phone.Find<StackLayout>("bottomButtonsStack").Children;
-                Assert.Equal(new[] { "newsimage", "homeimage", "noticeboardimage", "peopleimage", "menuimage" },
-                    buttons.Select(button => new[] { "homeimage", "newsimage", "noticeboardimage", "peopleimage", "menuimage" }.Single(name => phone.Find<ImageButton>(name) == button)));
+                Assert.Equal(new[] { "newsimage", "homeimage", "noticeboardimage", "peopleimage", "menuimage" }.Select(phone.Find<ImageButton>),
+                    phone.Find<StackLayout>("bottomButtonsStack").Children.Cast<ImageButton>());
                 Assert.False(phone.Find<ImageButton>("noticeboardimage").IsVisible);
                 Assert.True(phone.Find<ImageButton>("peopleimage").IsVisible);
                 phone.Activity.PerformPause();
