@@ -153,7 +153,7 @@ namespace ElveNix
 			}
 		}
 
-		private static string ToJsString(string value)
+		internal static string ToJsString(string value)
 		{
 			return JsonConvert.SerializeObject(value ?? "", new JsonSerializerSettings
 			{

@@ -1,7 +1,6 @@
 using Android.Content;
 using ElveNix;
 using ElveNix.Droid;
-using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using WebView = Android.Webkit.WebView;
@@ -39,7 +38,7 @@ namespace ElveNix.Droid
                 e.NewElement.RegisterCallDeviceWithJSAction(script => Control.EvaluateJavascript(script, null));
                 e.NewElement.RegisterLoadUrlAction(url => Control.LoadUrl(url));
                 e.NewElement.RegisterSendDeviceTokenAction(deviceToken =>
-                    Control.EvaluateJavascript("window.pushService.registerDevice(" + JsonConvert.SerializeObject(deviceToken) + ");", null));
+                    Control.EvaluateJavascript("window.pushService.registerDevice(" + MainPage.ToJsString(deviceToken) + ");", null));
                 e.NewElement.RegisterGoBackAction(notUsed =>
                 {
                     if (!Control.CanGoBack())
