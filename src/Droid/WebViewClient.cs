@@ -76,12 +76,12 @@ namespace ElveNix.Droid
             Xamarin.Forms.Application.Current.Properties["CurrentURL"] = url;
         }
 
-        public override void OnReceivedHttpAuthRequest(global::Android.Webkit.WebView view, Android.Webkit.HttpAuthHandler handler, string host, string realm)
+        public override async void OnReceivedHttpAuthRequest(global::Android.Webkit.WebView view, Android.Webkit.HttpAuthHandler handler, string host, string realm)
         {
             var user = Preferences.Get("NTMLUsername", "");
-            var pass = Preferences.Get("NTMLPassword", "");
+            var pass = await SecureStorage.GetAsync("NTMLPassword") ?? "";
             bool portalHost = IsPortalHost(host);
-            if (portalHost && !string.IsNullOrEmpty(user) && !string.IsNullOrEmpty(pass))
+            if (portalHost && handler.UseHttpAuthUsernamePassword() && !string.IsNullOrEmpty(user) && !string.IsNullOrEmpty(pass))
             {
                 handler.Proceed(user, pass);
                 return;
@@ -98,20 +98,21 @@ namespace ElveNix.Droid
             Android.App.AlertDialog.Builder builder = new Android.App.AlertDialog.Builder(_context);
             builder.SetTitle("Login");
             builder.SetView(layout);
-            builder.SetPositiveButton("Submit", (c, e) =>
+            builder.SetPositiveButton("Submit", async (c, e) =>
             {
                 if (portalHost)
                 {
                     Preferences.Set("NTMLUsername", etLogin.Text);
-                    Preferences.Set("NTMLPassword", etPassword.Text);
+                    await SecureStorage.SetAsync("NTMLPassword", etPassword.Text);
                 }
                 handler.Proceed(etLogin.Text, etPassword.Text);
             });
             builder.SetNegativeButton("Cancel", (c, e) =>
             {
+                handler.Cancel();
                 builder.Dispose();
             });
-            builder.Show();
+            builder.Show().CancelEvent += (c, e) => handler.Cancel();
         }
 
         private static bool IsPortalHost(string host)
@@ -153,6 +154,7 @@ namespace ElveNix.Droid
                     mgr.CustomTabsServiceConnected += (c, e) =>
                     {
                         mgr.LaunchUrl(url, null);
+                        mgr.UnbindService();
                     };
                     mgr.BindService();
                     return true;

@@ -91,7 +91,12 @@ namespace Android.App
         public Views.View View { get; private set; }
         public Dictionary<string, EventHandler<DialogClickEventArgs>> Buttons { get; } = new Dictionary<string, EventHandler<DialogClickEventArgs>>();
 
+        // Back pressed or a tap outside the dialog.
+        public event EventHandler CancelEvent;
+
         public void Show() => StandInDevice.Dialogs.Add(this);
+
+        public void Cancel() => CancelEvent?.Invoke(this, EventArgs.Empty);
 
         public class Builder : Java.Lang.Object
         {
@@ -327,10 +332,23 @@ namespace Android.Webkit
 
     public class HttpAuthHandler : Java.Lang.Object
     {
-        // The credentials that the request went on with, or null while it waits.
+        readonly bool _retry;
+
+        // A retry is the server's challenge to credentials that it has rejected for this request.
+        public HttpAuthHandler(bool retry = false)
+        {
+            _retry = retry;
+        }
+
+        // The credentials that the request went on with, or null while it waits or once it is cancelled.
         public string[] Credentials { get; private set; }
+        public bool Cancelled { get; private set; }
 
         public void Proceed(string username, string password) => Credentials = new[] { username, password };
+
+        public void Cancel() => Cancelled = true;
+
+        public bool UseHttpAuthUsernamePassword() => !_retry;
     }
 
     public class WebSettings

@@ -27,6 +27,10 @@ namespace AndroidX.Browser.CustomTabs
             return true;
         }
 
+        public void UnbindService()
+        {
+        }
+
         public void LaunchUrl(string url, CustomTabsIntent customTabsIntent) =>
             _activity.StartActivity(new Intent(Intent.ActionView).SetData(global::Android.Net.Uri.Parse(url)));
     }

@@ -1,8 +1,11 @@
-// Stand-in for Xamarin.Essentials: Preferences and FileSystem.AppDataDirectory, kept in the
-// stand-in device's storage, one plain folder (ELVENIX_DEVICE points it elsewhere).
+// Stand-in for Xamarin.Essentials: Preferences, SecureStorage and FileSystem.AppDataDirectory, kept
+// in the stand-in device's storage, one plain folder (ELVENIX_DEVICE points it elsewhere). A device
+// encrypts SecureStorage with a key of its keystore; the stand-in device has none and keeps it apart,
+// in a file of its own.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 
 namespace Xamarin.Essentials
@@ -17,31 +20,45 @@ namespace Xamarin.Essentials
     {
         static readonly object _lock = new object();
 
-        static string StoreFile => Path.Combine(FileSystem.AppDataDirectory, "preferences.json");
+        public static string Get(string key, string defaultValue) => Get("preferences.json", key, defaultValue);
 
-        public static string Get(string key, string defaultValue)
+        public static void Set(string key, string value) => Set("preferences.json", key, value);
+
+        internal static string Get(string file, string key, string defaultValue)
         {
             lock (_lock)
             {
-                return Load().TryGetValue(key, out var value) ? value : defaultValue;
+                return Load(file).TryGetValue(key, out var value) ? value : defaultValue;
             }
         }
 
-        public static void Set(string key, string value)
+        internal static void Set(string file, string key, string value)
         {
             lock (_lock)
             {
-                var store = Load();
+                var store = Load(file);
                 store[key] = value;
-                File.WriteAllText(StoreFile, JsonConvert.SerializeObject(store));
+                File.WriteAllText(Path.Combine(FileSystem.AppDataDirectory, file), JsonConvert.SerializeObject(store));
             }
         }
 
-        static Dictionary<string, string> Load()
+        static Dictionary<string, string> Load(string file)
         {
-            return File.Exists(StoreFile)
-                ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(StoreFile))
+            var path = Path.Combine(FileSystem.AppDataDirectory, file);
+            return File.Exists(path)
+                ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path))
                 : new Dictionary<string, string>();
+        }
+    }
+
+    public static class SecureStorage
+    {
+        public static Task<string> GetAsync(string key) => Task.FromResult(Preferences.Get("securestorage.json", key, null));
+
+        public static Task SetAsync(string key, string value)
+        {
+            Preferences.Set("securestorage.json", key, value);
+            return Task.CompletedTask;
         }
     }
 }

@@ -5,6 +5,7 @@ using Android.Content;
 using Android.Runtime;
 using Android.Webkit;
 using Android.Widget;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
 using Uri = Android.Net.Uri;
@@ -57,7 +58,7 @@ namespace ElveNix.Tests
         }
 
         [Fact]
-        public void HttpSignInPromptsOnce_PortalHostThenUsesStoredCredentials()
+        public void HttpSignIn_PortalHostUsesStoredCredentialsUntilRejected_CancelEndsRequest()
         {
             using var phone = new Phone();
             phone.StartSignedIn();
@@ -71,14 +72,24 @@ namespace ElveNix.Tests
             ((EditText)((LinearLayout)login.View).GetChildAt(1)).Text = "secret";
             login.Buttons["Submit"](login, new DialogClickEventArgs());
             Assert.Equal(new[] { "anna", "secret" }, first.Credentials);
+            Assert.Null(Preferences.Get("NTMLPassword", null));
 
             var second = new HttpAuthHandler();
             webView.WebViewClient.OnReceivedHttpAuthRequest(webView, second, "tenant-12.example", "intranet");
             Assert.Equal(new[] { "anna", "secret" }, second.Credentials);
             Assert.Single(StandInDevice.Dialogs);
 
-            webView.WebViewClient.OnReceivedHttpAuthRequest(webView, new HttpAuthHandler(), "files.example.org", "files");
-            Assert.Equal(2, StandInDevice.Dialogs.Count);
+            var rejected = new HttpAuthHandler(retry: true);
+            webView.WebViewClient.OnReceivedHttpAuthRequest(webView, rejected, "tenant-12.example", "intranet");
+            Assert.Null(rejected.Credentials);
+            StandInDevice.Dialogs.Last().Buttons["Cancel"](StandInDevice.Dialogs.Last(), new DialogClickEventArgs());
+            Assert.True(rejected.Cancelled);
+
+            var other = new HttpAuthHandler();
+            webView.WebViewClient.OnReceivedHttpAuthRequest(webView, other, "files.example.org", "files");
+            Assert.Equal(3, StandInDevice.Dialogs.Count);
+            StandInDevice.Dialogs.Last().Cancel();
+            Assert.True(other.Cancelled);
         }
 
         [Fact]
