@@ -361,11 +361,11 @@ namespace ElveNix
 			
 			var d = new Dictionary<int, ImageButton>();
 
-			d.Add(GetGolumn(order, 0), homeimage);
-			d.Add(GetGolumn(order, 1), newsimage);
-			d.Add(GetGolumn(order, 2), noticeboardimage);
-			d.Add(GetGolumn(order, 3), peopleimage);
-			d.Add(GetGolumn(order, 4), menuimage);
+			d.Add(GetColumn(order, 0), homeimage);
+			d.Add(GetColumn(order, 1), newsimage);
+			d.Add(GetColumn(order, 2), noticeboardimage);
+			d.Add(GetColumn(order, 3), peopleimage);
+			d.Add(GetColumn(order, 4), menuimage);
 
 
 			// Removing and re-adding in ascending slot order leaves the children in slot order.
@@ -408,7 +408,7 @@ namespace ElveNix
 		/// Falls back to the button's own index when order is empty, too short, or has a non-digit
 		/// at that position, so a short string leaves the trailing buttons in place.
 		/// </summary>
-		private int GetGolumn(string order, int defaultOrder)
+		private int GetColumn(string order, int defaultOrder)
 		{
 			if (string.IsNullOrEmpty(order) || order.Length <= defaultOrder)
 			{
