@@ -13,7 +13,7 @@ namespace ElveNix
             Text = "OK",
         };
 
-        Image sucessImage;
+        Image successImage;
         Entry tenantEntry;
         string mostRecentCompanyCode = "";
 
@@ -58,12 +58,12 @@ namespace ElveNix
 
             
 
-            sucessImage = new Image { Source = validName,
+            successImage = new Image { Source = validName,
                 WidthRequest = 60,
                 HeightRequest = 60,
                 HorizontalOptions = LayoutOptions.Center
             };
-            sucessImage.IsVisible = false;
+            successImage.IsVisible = false;
 
             buttonOK.Clicked += buttonOK_Clicked;
 
@@ -74,7 +74,7 @@ namespace ElveNix
                 VerticalOptions = LayoutOptions.Center
             };
 
-            mainStack.Children.Add(sucessImage);
+            mainStack.Children.Add(successImage);
             mainStack.Children.Add(resourceNameLabel);
             mainStack.Children.Add(tenantEntry);
             mainStack.Children.Add(buttonOK);
@@ -103,12 +103,12 @@ namespace ElveNix
             string thisCompanyCode = e.NewTextValue.ToLower();
             mostRecentCompanyCode = thisCompanyCode;
             buttonOK.IsEnabled = false;
-            sucessImage.IsVisible = false;
+            successImage.IsVisible = false;
             ((Entry)sender).TextColor = Color.Red;
             if (await TenantUtil.checkName(thisCompanyCode) && mostRecentCompanyCode == thisCompanyCode)
             {
                 buttonOK.IsEnabled = true;
-                sucessImage.IsVisible = true;
+                successImage.IsVisible = true;
                 ((Entry)sender).TextColor = Color.Green;
                 buttonOK.Focus();
             }
