@@ -12,7 +12,7 @@ namespace ElveNix
     {
         public static Version version = new Version("1.2.0.0");
         public const string DefaultMeldeviaColor = "333333";
-        public static string PrimaryColor { get; set; } = "333333";
+        public static string PrimaryColor { get; set; } = DefaultMeldeviaColor;
         public App()
         {
             InitializeComponent();

@@ -72,8 +72,8 @@ namespace ElveNix
 								// Properties.Clear removed the stored colour as well, so the
 								// default is written back before TenantInputPage reads
 								// App.PrimaryColor for its bar.
-								Application.Current.Properties["PrimaryColor"] = "333333";
-								App.PrimaryColor = "333333";
+								Application.Current.Properties["PrimaryColor"] = App.DefaultMeldeviaColor;
+								App.PrimaryColor = App.DefaultMeldeviaColor;
 								DependencyService.Get<INativeBridge>().ClearCache();
 								DependencyService.Get<INativeBridge>().LogOut();
 																
