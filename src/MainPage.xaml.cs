@@ -246,8 +246,8 @@ namespace ElveNix
 						}
 
 						//Save prefs
-						Application.Current.Properties["PrimaryColor"] = color.ToString();
-						App.PrimaryColor = color.ToString();
+						Application.Current.Properties["PrimaryColor"] = color;
+						App.PrimaryColor = color;
 
 						//Change color
 						Device.BeginInvokeOnMainThread(() =>

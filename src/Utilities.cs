@@ -19,7 +19,7 @@ namespace ElveNix
             {
                 if (res.Contains(ResourceName))
                 {
-                    return res.ToString();
+                    return res;
                 }
             }
             return "";
